@@ -1,0 +1,33 @@
+/*
+ * When the local player detaches, restores the camera tilt saved on attach and clears the flag. It
+ * then removes the reins component, whose OnDestroy frees the line and material.
+ */
+using HarmonyLib;
+using UnityEngine;
+
+namespace PelleTo.Horse.Patches;
+
+[HarmonyPatch(typeof(Player), "AttachStop")]
+internal static class HorseAttachStopPatch
+{
+	private static void Postfix(Player __instance)
+	{
+		if ((Object)(object)__instance != (Object)(object)Player.m_localPlayer)
+		{
+			return;
+		}
+		if (HorseRidingShared.s_tiltChanged)
+		{
+			if ((Object)(object)GameCamera.instance != (Object)null)
+			{
+				GameCamera.instance.m_shipCameraTilt = HorseRidingShared.s_originalCameraTilt;
+			}
+			HorseRidingShared.s_tiltChanged = false;
+		}
+		HorseReinsLine component = ((Component)__instance).GetComponent<HorseReinsLine>();
+		if ((Object)(object)component != (Object)null)
+		{
+			Object.Destroy((Object)(object)component);
+		}
+	}
+}

@@ -1,0 +1,26 @@
+/*
+ * On the saddle owner's peer, a control request is denied while the horse's hitched cart has its
+ * container open: a false response goes to the sender and the original is skipped.
+ */
+using UnityEngine;
+
+namespace PelleTo.Horse.Patches;
+
+[HarmonyLib.HarmonyPatch(typeof(Sadle), "RPC_RequestControl")]
+internal static class SadleCartInUsePatch
+{
+	private static bool Prefix(Sadle __instance, long sender)
+	{
+		if (!__instance.m_nview.IsOwner())
+		{
+			return true;
+		}
+		Vagon val = Cart.HorseCart.CartOf(__instance.GetCharacter());
+		if ((Object)(object)val == (Object)null || !Cart.HorseCart.ContainerOpen(val))
+		{
+			return true;
+		}
+		__instance.m_nview.InvokeRPC(sender, "RequestRespons", false);
+		return false;
+	}
+}

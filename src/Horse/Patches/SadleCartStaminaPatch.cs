@@ -1,0 +1,21 @@
+/*
+ * Raises saddle stamina use by half while running with a cart hitched. For example, a cost of 2
+ * becomes 3.
+ */
+using HarmonyLib;
+using PelleTo.Horse.Cart;
+using UnityEngine;
+
+namespace PelleTo.Horse.Patches;
+
+[HarmonyPatch(typeof(Sadle), "UseStamina")]
+internal static class SadleCartStaminaPatch
+{
+	private static void Prefix(Sadle __instance, ref float v)
+	{
+		if (__instance.m_speed == Sadle.Speed.Run && (Object)(object)HorseCart.CartOf(__instance.GetCharacter()) != (Object)null)
+		{
+			v *= 1.5f;
+		}
+	}
+}
