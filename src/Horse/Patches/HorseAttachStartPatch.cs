@@ -3,6 +3,7 @@
  * switched off and the reins line is set up.
  */
 using HarmonyLib;
+using PelleTo.Shared;
 using UnityEngine;
 
 namespace PelleTo.Horse.Patches;

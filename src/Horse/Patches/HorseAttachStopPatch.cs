@@ -3,6 +3,7 @@
  * then removes the reins component, whose OnDestroy frees the line and material.
  */
 using HarmonyLib;
+using PelleTo.Shared;
 using UnityEngine;
 
 namespace PelleTo.Horse.Patches;

@@ -18,7 +18,7 @@ internal static class VagonInUsePatch
 			return true;
 		}
 		HorseCartLink horseCartLink = HorseCartLink.Of(__instance);
-		__result = CartRules.InUse(aboard: true, HorseCart.ContainerOpen(__instance), HorseCart.IsRidden(((Object)(object)horseCartLink != (Object)null) ? horseCartLink.Horse : null), false);
+		__result = CartRules.InUse(onHorse: true, HorseCart.ContainerOpen(__instance), HorseCart.IsRidden(((Object)(object)horseCartLink != (Object)null) ? horseCartLink.Horse : null), false);
 		return false;
 	}
 }
