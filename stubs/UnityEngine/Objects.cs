@@ -52,7 +52,7 @@ namespace UnityEngine
             {
                 if (c is Transform && Alive(c.gameObject)) { DestroyImmediate(c.gameObject); return; }
                 if (c is MonoBehaviour mb && c.gameObject.activeInHierarchy && mb.enabled) mb.SendMessage("OnDisable");
-                if (c is MonoBehaviour mb2) mb2.SendMessage("OnDestroy");
+                if (c is MonoBehaviour mb2 && c.gameObject.m_awoken.Contains(mb2)) mb2.SendMessage("OnDestroy");
                 c.gameObject.m_components.Remove(c);
             }
             obj.m_destroyed = true;
@@ -88,6 +88,7 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         // Part of a loaded asset (a prefab): never active in the scene, gets no messages.
         internal bool m_asset;
+        internal readonly HashSet<MonoBehaviour> m_awoken = new HashSet<MonoBehaviour>();
 
         public GameObject() : this("New Game Object") { }
 
@@ -113,7 +114,8 @@ namespace UnityEngine
             m_activeSelf = value;
             if (before != activeInHierarchy)
                 foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>(true))
-                    if (mb.enabled) mb.SendMessage(value ? "OnEnable" : "OnDisable");
+                    if (value) mb.Wake();
+                    else if (mb.enabled && mb.gameObject.m_awoken.Contains(mb)) mb.SendMessage("OnDisable");
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -123,11 +125,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_gameObject = this;
             m_components.Add(c);
-            if (c is MonoBehaviour mb && activeInHierarchy)
-            {
-                mb.SendMessage("Awake");
-                if (Alive(mb) && mb.enabled) mb.SendMessage("OnEnable");
-            }
+            if (c is MonoBehaviour mb) mb.Wake();
             return c;
         }
 
@@ -195,6 +193,14 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
+        // Awake once, the first time the object is active; then OnEnable.
+        internal void Wake()
+        {
+            if (!gameObject.activeInHierarchy) return;
+            if (gameObject.m_awoken.Add(this)) SendMessage("Awake");
+            if (Alive(this) && enabled) SendMessage("OnEnable");
+        }
+
         // Calls the Unity message of that name when the class (or a base) declares it.
         public void SendMessage(string message)
         {
@@ -264,11 +270,7 @@ namespace UnityEngine
             foreach (Object o in map.Values)
                 if (o is Component c && !(c is Transform)) Remap(c, map);
             foreach (MonoBehaviour mb in copy.GetComponentsInChildren<MonoBehaviour>(true).ToArray())
-                if (Object.Alive(mb) && mb.gameObject.activeInHierarchy)
-                {
-                    mb.SendMessage("Awake");
-                    if (Object.Alive(mb) && mb.enabled) mb.SendMessage("OnEnable");
-                }
+                if (Object.Alive(mb)) mb.Wake();
             return copy;
         }
 
