@@ -44,6 +44,7 @@ namespace UnityEngine
             if (!Alive(obj)) return;
             if (obj is GameObject go)
             {
+                go.m_destroyed = true;
                 foreach (Transform child in go.transform.Children.ToArray()) DestroyImmediate(child.gameObject);
                 foreach (Component c in go.m_components.ToArray()) DestroyImmediate(c);
                 go.transform.SetParent(null);
@@ -53,7 +54,7 @@ namespace UnityEngine
                 if (c is Transform && Alive(c.gameObject)) { DestroyImmediate(c.gameObject); return; }
                 if (c is MonoBehaviour mb && c.gameObject.activeInHierarchy && mb.enabled) mb.SendMessage("OnDisable");
                 if (c is MonoBehaviour mb2 && c.gameObject.m_awoken.Contains(mb2)) mb2.SendMessage("OnDestroy");
-                c.gameObject.m_components.Remove(c);
+                if (!(c is Transform)) c.gameObject.m_components.Remove(c);
             }
             obj.m_destroyed = true;
             s_all.Remove(obj);
@@ -238,9 +239,12 @@ namespace UnityEngine
 
         public static void EndOfFrame()
         {
-            Object[] pending = Object.s_pendingDestroy.ToArray();
-            Object.s_pendingDestroy.Clear();
-            foreach (Object o in pending) Object.DestroyImmediate(o);
+            while (Object.s_pendingDestroy.Count > 0)
+            {
+                Object[] pending = Object.s_pendingDestroy.ToArray();
+                Object.s_pendingDestroy.Clear();
+                foreach (Object o in pending) Object.DestroyImmediate(o);
+            }
             Input.EndFrame();
         }
     }

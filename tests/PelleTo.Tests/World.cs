@@ -31,6 +31,9 @@ namespace PelleTo.Tests
             var player = new GameObject("Player");
             player.SetActive(false);
             player.AddComponent<ZNetView>();
+            player.AddComponent<Animator>();
+            Child(player, "LeftHand", new Vector3(-0.3f, 1.2f, 0.4f));
+            Child(player, "RightHand", new Vector3(0.3f, 1.2f, 0.4f));
             Player = player.AddComponent<Player>();
             player.SetActive(true);
             global::Player.m_localPlayer = Player;
@@ -40,7 +43,6 @@ namespace PelleTo.Tests
         {
             var prefab = new GameObject(name);
             prefab.AddComponent<ItemDrop>();
-            prefab.SetActive(false);
             db.GetComponent<ObjectDB>().m_items.Add(prefab);
         }
 
