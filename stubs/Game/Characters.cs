@@ -16,7 +16,6 @@ public class Character : MonoBehaviour
     public string m_name = "";
     public Faction m_faction;
     public float m_runSpeed = 7f;
-    public float m_turnSpeed = 300f;
     public EffectList m_deathEffects = new EffectList();
     public ZNetView m_nview;
     public Rigidbody m_body;
@@ -25,6 +24,7 @@ public class Character : MonoBehaviour
     public bool m_swimming;
     public bool m_running;
     public float m_extraMass;
+    // The velocity the game's movement update keeps; a patch reads it (still here: standing).
     private Vector3 m_currentVel;
 
     public static List<Character> GetAllCharacters() => s_characters;
@@ -47,7 +47,6 @@ public class Character : MonoBehaviour
     public bool IsSwimming() => m_swimming;
     public void SetRun(bool run) => m_running = run;
     public void SetExtraMass(float mass) => m_extraMass = mass;
-    public void SetVelocity(Vector3 velocity) => m_currentVel = velocity;
 
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null, bool localize = true) { }
 
@@ -165,7 +164,6 @@ public class Sadle : MonoBehaviour
     public enum Speed { Stop, Walk, Run, Turn, NoChange }
 
     public float m_maxUseRange = 10f;
-    public float m_maxStamina = 100f;
     public Speed m_speed;
     public Vector3 m_controlDir;
     public Character m_character;

@@ -20,11 +20,6 @@ public class ZInput
 
     public static bool IsGamepadActive() => s_gamepadActive;
     public static bool IsNonClassicFunctionality() => s_nonClassic;
-    public static void SetGamepadActive(bool active)
-    {
-        s_gamepadActive = active;
-        OnInputLayoutChanged?.Invoke();
-    }
 
     public static bool GetKeyDown(KeyCode key, bool logWarning = true) => Input.GetKeyDown(key);
     public static bool GetButtonDown(string name) => Input.s_buttonsDown.Contains(name);

@@ -47,12 +47,10 @@ public class ZDO
 
     public int GetInt(int hash, int defaultValue = 0) => Get(hash, defaultValue);
     public long GetLong(int hash, long defaultValue = 0L) => Get(hash, defaultValue);
-    public float GetFloat(int hash, float defaultValue = 0f) => Get(hash, defaultValue);
     public bool GetBool(int hash, bool defaultValue = false) => Get(hash, defaultValue);
 
     public void Set(int hash, int value, bool okForNotOwner = false) => m_values[hash] = value;
     public void Set(int hash, long value) => m_values[hash] = value;
-    public void Set(int hash, float value) => m_values[hash] = value;
     public void Set(int hash, bool value) => m_values[hash] = value;
 }
 
@@ -93,22 +91,14 @@ public class ZNetView : MonoBehaviour
     {
         m_functions = new Dictionary<int, Delegate>();
         m_zdo = ZDOMan.CreateNewZDO(Utils.GetPrefabName(gameObject).GetStableHashCode());
-        ZNetScene.s_instances.Add(m_zdo, this);
-    }
-
-    private void OnDestroy()
-    {
-        if (m_zdo != null) ZNetScene.s_instances.Remove(m_zdo);
     }
 
     public bool IsValid() => m_zdo != null;
     public ZDO GetZDO() => m_zdo;
     public bool IsOwner() => m_zdo != null && m_zdo.IsOwner();
-    public void ClaimOwnership() => m_zdo?.SetOwner(ZDOMan.GetSessionID());
 
     public void Register(string name, Action<long> f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T>(string name, Action<long, T> f) => m_functions[name.GetStableHashCode()] = f;
-    public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name.GetStableHashCode()] = f;
 
     // Sent to the object's owner.
     public void InvokeRPC(string method, params object[] parameters) =>
@@ -158,7 +148,6 @@ public class ZoneSystem
 public class ZNetScene : MonoBehaviour
 {
     public static ZNetScene instance;
-    internal static readonly Dictionary<ZDO, ZNetView> s_instances = new Dictionary<ZDO, ZNetView>();
 
     public List<GameObject> m_prefabs = new List<GameObject>();
     public readonly Dictionary<int, GameObject> m_namedPrefabs = new Dictionary<int, GameObject>();
@@ -171,8 +160,6 @@ public class ZNetScene : MonoBehaviour
 
     public GameObject GetPrefab(string name) =>
         m_namedPrefabs.TryGetValue(name.GetStableHashCode(), out GameObject prefab) ? prefab : null;
-
-    public ZNetView FindInstance(ZDO zdo) => s_instances.TryGetValue(zdo, out ZNetView view) ? view : null;
 
     public void Destroy(GameObject go) => UnityEngine.Object.Destroy(go);
 

@@ -35,7 +35,6 @@ namespace UnityEngine
         public bool HasProperty(string property) =>
             property == "_Color" || property == "_Glossiness" || m_floats.ContainsKey(property);
         public void SetFloat(string property, float value) => m_floats[property] = value;
-        public float GetFloat(string property) => m_floats.TryGetValue(property, out float v) ? v : 0f;
     }
 
     public class Renderer : Component
@@ -98,7 +97,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass { get; set; } = 1f;
-        public Vector3 velocity { get; set; }
     }
 
     public static class Physics
@@ -111,8 +109,6 @@ namespace UnityEngine
             if (ignore) { s_ignored.Add((a, b)); s_ignored.Add((b, a)); }
             else { s_ignored.Remove((a, b)); s_ignored.Remove((b, a)); }
         }
-
-        public static bool GetIgnoreCollision(Collider a, Collider b) => s_ignored.Contains((a, b));
 
         public static void SyncTransforms() { }
     }
