@@ -175,6 +175,9 @@ namespace PelleTo.Tests
             Assert.True(sadle.UpdateRiding(0.02f));
             Assert.False(horse.m_running);
             Assert.False(sadle.m_monsterAI.m_canBeAlerted);
+            sadle.m_speed = Sadle.Speed.Run;
+            Assert.True(sadle.UpdateRiding(0.02f));
+            Assert.True(horse.m_running);
 
             SpawnSystem.SpawnData spawn = Object.FindObjectsOfType<SpawnSystem>().Single().m_spawnLists
                 .SelectMany(l => l.m_spawners).Single(d => d.m_prefab == HorseCreature.Prefab);

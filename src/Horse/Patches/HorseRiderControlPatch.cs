@@ -36,7 +36,7 @@ internal static class HorseRiderControlPatch
 		}
 		// Only the Stop setting with zero control input is handled here. Any other speed or
 		// direction goes to the original update.
-		if (__instance.m_speed != Sadle.Speed.Stop && !(__instance.m_controlDir.magnitude == 0f))
+		if (__instance.m_speed != Sadle.Speed.Stop || !(__instance.m_controlDir.magnitude == 0f))
 		{
 			return true;
 		}

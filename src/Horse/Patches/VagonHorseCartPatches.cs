@@ -35,7 +35,7 @@ internal static class VagonUpdatePatch
     if ((UnityEngine.Object) link == (UnityEngine.Object) null || !link.Tick(Time.deltaTime))
       return true;
     // Audio und Schnee laufen nach dem Pferdeziel-Tick weiter.
-    __instance.UpdateAudio(Time.fixedDeltaTime);
+    __instance.UpdateAudio(Time.deltaTime);
     __instance.UpdateSnow();
     return false;
   }

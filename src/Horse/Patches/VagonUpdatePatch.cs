@@ -22,7 +22,7 @@ internal static class VagonUpdatePatch
 		{
 			return true;
 		}
-		__instance.UpdateAudio(Time.fixedDeltaTime);
+		__instance.UpdateAudio(Time.deltaTime);
 		__instance.UpdateSnow();
 		return false;
 	}
