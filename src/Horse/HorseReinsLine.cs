@@ -56,64 +56,64 @@ internal class HorseReinsLine : MonoBehaviour
 
 	public static void Setup(Player player, Transform horseRoot)
 	{
-		if (!((Object)(object)player == (Object)null) && !((Object)(object)horseRoot == (Object)null))
+		if (player != null && horseRoot != null)
 		{
-			GameObject gameObject = ((Component)player).gameObject;
+			GameObject playerObject = player.gameObject;
 			// Setup does nothing if the player already has a reins component or if either hand
 			// bone is missing, so repeated attaches never stack lines.
-			if (!((Object)(object)gameObject.GetComponent<HorseReinsLine>() != (Object)null) && RiderGrip.TryGet(player, out var left, out var right))
+			if (playerObject.GetComponent<HorseReinsLine>() == null && RiderGrip.TryGet(player, out var left, out var right))
 			{
 				// The dedicated reins root bone is preferred, and the bit bone is used when that
 				// root is missing. If neither side resolves, no line is created.
-				Transform val = Utils.FindChild(horseRoot, "Reins_Root_L", Utils.IterativeSearchType.DepthFirst) ?? Utils.FindChild(horseRoot, "DEF-Bit_L", Utils.IterativeSearchType.DepthFirst);
-				Transform val2 = Utils.FindChild(horseRoot, "Reins_Root_R", Utils.IterativeSearchType.DepthFirst) ?? Utils.FindChild(horseRoot, "DEF-Bit_R", Utils.IterativeSearchType.DepthFirst);
-				if ((Object)(object)val == (Object)null || (Object)(object)val2 == (Object)null)
+				Transform bitL = Utils.FindChild(horseRoot, "Reins_Root_L", Utils.IterativeSearchType.DepthFirst) ?? Utils.FindChild(horseRoot, "DEF-Bit_L", Utils.IterativeSearchType.DepthFirst);
+				Transform bitR = Utils.FindChild(horseRoot, "Reins_Root_R", Utils.IterativeSearchType.DepthFirst) ?? Utils.FindChild(horseRoot, "DEF-Bit_R", Utils.IterativeSearchType.DepthFirst);
+				if (bitL == null || bitR == null)
 				{
-					Plugin.Log.LogWarning((object)"[PelleTo] Bit-Anker fuer Zuegel nicht gefunden -- LineRenderer-Zuegel deaktiviert.");
+					Plugin.Log.LogWarning("[PelleTo] Bit-Anker fuer Zuegel nicht gefunden -- LineRenderer-Zuegel deaktiviert.");
 					return;
 				}
-				HorseReinsLine horseReinsLine = gameObject.AddComponent<HorseReinsLine>();
-				horseReinsLine._bitL = val;
-				horseReinsLine._bitR = val2;
+				HorseReinsLine horseReinsLine = playerObject.AddComponent<HorseReinsLine>();
+				horseReinsLine._bitL = bitL;
+				horseReinsLine._bitR = bitR;
 				horseReinsLine._handL = left;
 				horseReinsLine._handR = right;
 				horseReinsLine._horse = horseRoot;
 				// The line lives on its own child object of the player, so OnDestroy can remove it
 				// as a unit.
-				GameObject val3 = new GameObject("PelleTo_ReinsLine");
-				val3.transform.SetParent(gameObject.transform, false);
-				LineRenderer val4 = val3.AddComponent<LineRenderer>();
-				val4.useWorldSpace = true;
-				val4.alignment = LineAlignment.View;
-				val4.textureMode = LineTextureMode.Stretch;
-				val4.numCornerVertices = 2;
-				val4.numCapVertices = 2;
-				val4.widthMultiplier = 0.02f;
-				((Renderer)val4).shadowCastingMode = ShadowCastingMode.On;
-				((Renderer)val4).receiveShadows = true;
-				val4.generateLightingData = true;
-				val4.positionCount = 31;
+				GameObject lineObject = new GameObject("PelleTo_ReinsLine");
+				lineObject.transform.SetParent(playerObject.transform, false);
+				LineRenderer line = lineObject.AddComponent<LineRenderer>();
+				line.useWorldSpace = true;
+				line.alignment = LineAlignment.View;
+				line.textureMode = LineTextureMode.Stretch;
+				line.numCornerVertices = 2;
+				line.numCapVertices = 2;
+				line.widthMultiplier = Width;
+				line.shadowCastingMode = ShadowCastingMode.On;
+				line.receiveShadows = true;
+				line.generateLightingData = true;
+				line.positionCount = 31;
 				// Tint and smoothness are only set when the shader exposes the property. If no
 				// material is found, the renderer keeps its default material.
-				Material val5 = CreateReinsMaterial(horseRoot);
-				if ((Object)(object)val5 != (Object)null)
+				Material material = CreateReinsMaterial(horseRoot);
+				if (material != null)
 				{
-					if (val5.HasProperty("_Color"))
+					if (material.HasProperty("_Color"))
 					{
-						val5.color = ReinsTint;
+						material.color = ReinsTint;
 					}
-					if (val5.HasProperty("_Glossiness"))
+					if (material.HasProperty("_Glossiness"))
 					{
-						val5.SetFloat("_Glossiness", 0.26f);
+						material.SetFloat("_Glossiness", Smoothness);
 					}
-					if (val5.HasProperty("_Smoothness"))
+					if (material.HasProperty("_Smoothness"))
 					{
-						val5.SetFloat("_Smoothness", 0.26f);
+						material.SetFloat("_Smoothness", Smoothness);
 					}
-					((Renderer)val4).material = val5;
+					line.material = material;
 				}
-				horseReinsLine._material = val5;
-				horseReinsLine._line = val4;
+				horseReinsLine._material = material;
+				horseReinsLine._line = line;
 			}
 		}
 	}
@@ -124,34 +124,30 @@ internal class HorseReinsLine : MonoBehaviour
 	/// </summary>
 	private void LateUpdate()
 	{
-		if (!((Object)(object)_bitL == (Object)null) && !((Object)(object)_bitR == (Object)null) && _handL.IsValid && _handR.IsValid && !((Object)(object)_line == (Object)null))
+		if (_bitL != null && _bitR != null && _handL.IsValid && _handR.IsValid && _line != null)
 		{
-			Vector3 position = _bitL.position;
-			Vector3 position2 = _handL.Position;
-			Vector3 position3 = _handR.Position;
-			Vector3 position4 = _bitR.position;
+			Vector3 bitL = _bitL.position;
+			Vector3 handL = _handL.Position;
+			Vector3 handR = _handR.Position;
+			Vector3 bitR = _bitR.position;
 			// Sideways offsets follow the horse's right axis, so they stay correct as the horse
 			// turns. World right is used only if the horse transform is gone.
-			Vector3 val = (((Object)(object)_horse != (Object)null) ? _horse.right : Vector3.right);
-			float num = 0.06f;
+			Vector3 right = _horse != null ? _horse.right : Vector3.right;
 			// The hands are pushed 0.06 apart along that axis, so the rope between them doesn't
 			// run through the fingers.
-			position2 -= val * num;
-			position3 += val * num;
-			float num2 = 0.3f;
-			float num3 = 0.1f;
+			handL -= right * HandOutward;
+			handR += right * HandOutward;
 			// Each bit-to-hand rope sags 0.3 down and bows 0.1 outward: the left rope bows to the
 			// horse's left and the right rope to its right. The short hand-to-hand span sags only
 			// 0.04.
-			Vector3 val2 = Vector3.down * num2 - val * num3;
-			Vector3 val3 = Vector3.down * num2 + val * num3;
-			Vector3 bulge = Vector3.down * 0.04f;
-			int num4 = 0;
+			Vector3 bulgeL = Vector3.down * SagBitHand - right * SideBow;
+			Vector3 bulgeR = Vector3.down * SagBitHand + right * SideBow;
+			Vector3 bulge = Vector3.down * SagHandHand;
 			// The first segment writes its start point and the next two skip theirs. This fills
 			// indices 0..30 with no duplicates.
-			num4 = WriteSegment(num4, position, position2, val2, includeStart: true);
-			num4 = WriteSegment(num4, position2, position3, bulge, includeStart: false);
-			WriteSegment(num4, position3, position4, val3, includeStart: false);
+			int idx = WriteSegment(0, bitL, handL, bulgeL, includeStart: true);
+			idx = WriteSegment(idx, handL, handR, bulge, includeStart: false);
+			WriteSegment(idx, handR, bitR, bulgeR, includeStart: false);
 		}
 	}
 
@@ -162,14 +158,11 @@ internal class HorseReinsLine : MonoBehaviour
 	/// </summary>
 	private int WriteSegment(int idx, Vector3 a, Vector3 b, Vector3 bulge, bool includeStart)
 	{
-		int num = (includeStart ? 0 : 1);
-		for (int i = num; i <= 10; i++)
+		for (int i = includeStart ? 0 : 1; i <= PointsPerSegment; i++)
 		{
-			float num2 = (float)i / 10f;
-			Vector3 val = Vector3.Lerp(a, b, num2);
-			float num3 = 1f - Mathf.Pow(Mathf.Abs(0.5f - num2) * 2f, 2f);
-			val += bulge * num3;
-			_line.SetPosition(idx++, val);
+			float t = (float)i / PointsPerSegment;
+			float weight = 1f - Mathf.Pow(Mathf.Abs(0.5f - t) * 2f, 2f);
+			_line.SetPosition(idx++, Vector3.Lerp(a, b, t) + bulge * weight);
 		}
 		return idx;
 	}
@@ -180,13 +173,13 @@ internal class HorseReinsLine : MonoBehaviour
 	/// </summary>
 	private void OnDestroy()
 	{
-		if ((Object)(object)_material != (Object)null)
+		if (_material != null)
 		{
-			Object.Destroy((Object)(object)_material);
+			Object.Destroy(_material);
 		}
-		if ((Object)(object)_line != (Object)null)
+		if (_line != null)
 		{
-			Object.Destroy((Object)(object)((Component)_line).gameObject);
+			Object.Destroy(_line.gameObject);
 		}
 	}
 
@@ -197,17 +190,17 @@ internal class HorseReinsLine : MonoBehaviour
 	/// </summary>
 	private static Material CreateReinsMaterial(Transform horseRoot)
 	{
-		if ((Object)(object)HorseCoatVariants.ReinsRopeMaterial != (Object)null)
+		if (HorseCoatVariants.ReinsRopeMaterial != null)
 		{
 			return new Material(HorseCoatVariants.ReinsRopeMaterial);
 		}
-		Plugin.Log.LogWarning((object)"[PelleTo] ReinsRope-Material fehlt -- falle auf Belt-Material zurueck.");
-		Material val = FindBeltMaterial(horseRoot);
-		if (!((Object)(object)val != (Object)null))
+		Plugin.Log.LogWarning("[PelleTo] ReinsRope-Material fehlt -- falle auf Belt-Material zurueck.");
+		Material belt = FindBeltMaterial(horseRoot);
+		if (belt == null)
 		{
 			return null;
 		}
-		return new Material(val);
+		return new Material(belt);
 	}
 
 	/// <summary>
@@ -217,23 +210,22 @@ internal class HorseReinsLine : MonoBehaviour
 	/// </summary>
 	private static Material FindBeltMaterial(Transform root)
 	{
-		Renderer val = null;
-		Renderer[] componentsInChildren = ((Component)root).GetComponentsInChildren<Renderer>(true);
-		foreach (Renderer val2 in componentsInChildren)
+		Renderer fallback = null;
+		foreach (Renderer renderer in root.GetComponentsInChildren<Renderer>(true))
 		{
-			if (((Object)val2).name.IndexOf("Belt", System.StringComparison.OrdinalIgnoreCase) >= 0)
+			if (renderer.name.IndexOf("Belt", System.StringComparison.OrdinalIgnoreCase) >= 0)
 			{
-				return val2.sharedMaterial;
+				return renderer.sharedMaterial;
 			}
-			if ((Object)(object)val == (Object)null && (((Object)val2).name.IndexOf("Bridle", System.StringComparison.OrdinalIgnoreCase) >= 0 || ((Object)val2).name.IndexOf("Saddle", System.StringComparison.OrdinalIgnoreCase) >= 0))
+			if (fallback == null && (renderer.name.IndexOf("Bridle", System.StringComparison.OrdinalIgnoreCase) >= 0 || renderer.name.IndexOf("Saddle", System.StringComparison.OrdinalIgnoreCase) >= 0))
 			{
-				val = val2;
+				fallback = renderer;
 			}
 		}
-		if (!((Object)(object)val != (Object)null))
+		if (fallback == null)
 		{
 			return null;
 		}
-		return val.sharedMaterial;
+		return fallback.sharedMaterial;
 	}
 }
