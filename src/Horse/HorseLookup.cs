@@ -18,14 +18,13 @@ internal static class HorseLookup
 	{
 		// A character without a network view, or whose view has no ZDO yet, is treated as not a
 		// horse.
-		ZDO val = (((Object)(object)c != (Object)null && (Object)(object)c.m_nview != (Object)null) ? c.m_nview.GetZDO() : null);
-		return val != null && val.GetPrefab() == s_horsePrefabHash;
+		ZDO zdo = c != null && c.m_nview != null ? c.m_nview.GetZDO() : null;
+		return zdo != null && zdo.GetPrefab() == s_horsePrefabHash;
 	}
 
 	internal static Sadle SadleOf(Character horse)
 	{
-		Sadle value;
-		if (!s_sadles.TryGetValue(horse, out value))
+		if (!s_sadles.TryGetValue(horse, out Sadle sadle))
 		{
 			// The cache is cleared all at once when it passes 64 entries, and later lookups fill
 			// it again. A null result from the child search is cached like any other result.
@@ -33,8 +32,8 @@ internal static class HorseLookup
 			{
 				s_sadles.Clear();
 			}
-			s_sadles[horse] = (value = ((Component)horse).GetComponentInChildren<Sadle>(true));
+			s_sadles[horse] = sadle = horse.GetComponentInChildren<Sadle>(true);
 		}
-		return value;
+		return sadle;
 	}
 }

@@ -19,7 +19,7 @@ internal static class HorseSaddleVariant
 	/// <summary>
 	/// Index 0 shows both parts, 1 shows only the fur, 2 shows only the pad and 3 shows neither.
 	/// </summary>
-	private static readonly (bool fur, bool pad)[] Variants = new(bool fur, bool pad)[4]
+	private static readonly (bool fur, bool pad)[] Variants =
 	{
 		(fur: true, pad: true),
 		(fur: true, pad: false),
@@ -54,22 +54,20 @@ internal static class HorseSaddleVariant
 
 	public static void Apply(Character character)
 	{
-		ZDO zdo = ((Component)character).GetComponent<ZNetView>()?.GetZDO();
-		ApplyVariant(((Component)character).transform, GetVariant(zdo));
+		ZDO zdo = character.GetComponent<ZNetView>()?.GetZDO();
+		ApplyVariant(character.transform, GetVariant(zdo));
 	}
 
 	public static void ApplyVariant(Transform characterRoot, int variant)
 	{
-		Transform val = characterRoot.Find("Visual");
-		if (!((Object)(object)val == (Object)null))
+		Transform visual = characterRoot.Find("Visual");
+		if (visual != null)
 		{
 			// Normalizes any integer into 0..3, negatives included. For example, -1 gives (-1 % 4
 			// + 4) % 4 = 3.
-			int num = (variant % Variants.Length + Variants.Length) % Variants.Length;
-			(bool, bool) tuple = Variants[num];
-			var (flag, active) = tuple;
-			SetActiveByName(val, "Fur_Carpet_LOD0", flag);
-			SetActiveByName(val, "Pad_LOD0", active);
+			var (fur, pad) = Variants[(variant % Variants.Length + Variants.Length) % Variants.Length];
+			SetActiveByName(visual, FurCarpetRendererName, fur);
+			SetActiveByName(visual, PadRendererName, pad);
 		}
 	}
 
@@ -79,12 +77,11 @@ internal static class HorseSaddleVariant
 	/// </summary>
 	private static void SetActiveByName(Transform root, string name, bool active)
 	{
-		Transform[] componentsInChildren = ((Component)root).GetComponentsInChildren<Transform>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		foreach (Transform child in root.GetComponentsInChildren<Transform>(true))
 		{
-			if (((Object)componentsInChildren[i]).name == name)
+			if (child.name == name)
 			{
-				((Component)componentsInChildren[i]).gameObject.SetActive(active);
+				child.gameObject.SetActive(active);
 				break;
 			}
 		}

@@ -23,7 +23,7 @@ internal readonly struct RiderGrip
 
 	private static Vector3 s_offsetR;
 
-	public bool IsValid => (Object)(object)_bone != (Object)null;
+	public bool IsValid => _bone != null;
 
 	/// <summary>
 	/// Callers must check IsValid first, because a null bone would throw here.
@@ -43,15 +43,11 @@ internal readonly struct RiderGrip
 	public static bool TryGet(Player player, out RiderGrip left, out RiderGrip right)
 	{
 		ReadOffsets();
-		Transform val = Utils.GetBoneTransform(((Character)player).m_animator, HumanBodyBones.LeftHand);
-		Transform val2 = Utils.GetBoneTransform(((Character)player).m_animator, HumanBodyBones.RightHand);
-		left = new RiderGrip(val, s_offsetL);
-		right = new RiderGrip(val2, s_offsetR);
-		if ((Object)(object)val != (Object)null)
-		{
-			return (Object)(object)val2 != (Object)null;
-		}
-		return false;
+		Transform leftHand = Utils.GetBoneTransform(player.m_animator, HumanBodyBones.LeftHand);
+		Transform rightHand = Utils.GetBoneTransform(player.m_animator, HumanBodyBones.RightHand);
+		left = new RiderGrip(leftHand, s_offsetL);
+		right = new RiderGrip(rightHand, s_offsetR);
+		return leftHand != null && rightHand != null;
 	}
 
 	private static void ReadOffsets()
@@ -60,18 +56,18 @@ internal readonly struct RiderGrip
 		{
 			return;
 		}
-		GameObject val = (((Object)(object)Game.instance != (Object)null) ? Game.instance.m_playerPrefab : null);
-		VisEquipment val2 = (((Object)(object)val != (Object)null) ? val.GetComponent<VisEquipment>() : null);
+		GameObject playerPrefab = Game.instance != null ? Game.instance.m_playerPrefab : null;
+		VisEquipment equipment = playerPrefab != null ? playerPrefab.GetComponent<VisEquipment>() : null;
 		// The flag is set before the VisEquipment check, so a prefab without it is not retried
 		// each time. The offsets then stay zero and the reins end at the hand bone origin.
 		s_offsetsRead = true;
-		if ((Object)(object)val2 == (Object)null)
+		if (equipment == null)
 		{
-			Plugin.Log.LogWarning((object)"[PelleTo] Spieler-Prefab ohne VisEquipment -- Zuegel enden am Handgelenk.");
+			Plugin.Log.LogWarning("[PelleTo] Spieler-Prefab ohne VisEquipment -- Zuegel enden am Handgelenk.");
 			return;
 		}
-		s_offsetL = OffsetFromBone(val.transform, HumanBodyBones.LeftHand, val2.m_leftHand);
-		s_offsetR = OffsetFromBone(val.transform, HumanBodyBones.RightHand, val2.m_rightHand);
+		s_offsetL = OffsetFromBone(playerPrefab.transform, HumanBodyBones.LeftHand, equipment.m_leftHand);
+		s_offsetR = OffsetFromBone(playerPrefab.transform, HumanBodyBones.RightHand, equipment.m_rightHand);
 	}
 
 	/// <summary>
@@ -80,11 +76,11 @@ internal readonly struct RiderGrip
 	/// </summary>
 	private static Vector3 OffsetFromBone(Transform root, HumanBodyBones bone, Transform attach)
 	{
-		Transform val = Utils.FindChild(root, bone.ToString(), Utils.IterativeSearchType.DepthFirst);
-		if (!((Object)(object)val != (Object)null) || !((Object)(object)attach != (Object)null))
+		Transform boneTransform = Utils.FindChild(root, bone.ToString(), Utils.IterativeSearchType.DepthFirst);
+		if (boneTransform == null || attach == null)
 		{
 			return Vector3.zero;
 		}
-		return val.InverseTransformPoint(attach.position);
+		return boneTransform.InverseTransformPoint(attach.position);
 	}
 }
