@@ -13,18 +13,18 @@ internal static class HorseAttachStartPatch
 {
 	private static void Postfix(Player __instance, Transform attachPoint)
 	{
-		if (!((Object)(object)__instance != (Object)(object)Player.m_localPlayer) && !((Object)(object)attachPoint == (Object)null))
+		if (__instance == Player.m_localPlayer && attachPoint != null)
 		{
 			Transform root = attachPoint.root;
-			if (HorseLookup.IsHorse(((Component)root).GetComponent<Character>()))
+			if (HorseLookup.IsHorse(root.GetComponent<Character>()))
 			{
-				GameCamera instance = GameCamera.instance;
+				GameCamera camera = GameCamera.instance;
 				// The flag guards the save, so a second attach before detaching cannot overwrite
 				// the saved tilt with false. AttachStop restores it.
-				if ((Object)(object)instance != (Object)null && !HorseRidingShared.s_tiltChanged)
+				if (camera != null && !HorseRidingShared.s_tiltChanged)
 				{
-					HorseRidingShared.s_originalCameraTilt = instance.m_shipCameraTilt;
-					instance.m_shipCameraTilt = false;
+					HorseRidingShared.s_originalCameraTilt = camera.m_shipCameraTilt;
+					camera.m_shipCameraTilt = false;
 					HorseRidingShared.s_tiltChanged = true;
 				}
 				HorseReinsLine.Setup(__instance, root);

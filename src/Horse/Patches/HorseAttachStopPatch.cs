@@ -13,22 +13,22 @@ internal static class HorseAttachStopPatch
 {
 	private static void Postfix(Player __instance)
 	{
-		if ((Object)(object)__instance != (Object)(object)Player.m_localPlayer)
+		if (__instance != Player.m_localPlayer)
 		{
 			return;
 		}
 		if (HorseRidingShared.s_tiltChanged)
 		{
-			if ((Object)(object)GameCamera.instance != (Object)null)
+			if (GameCamera.instance != null)
 			{
 				GameCamera.instance.m_shipCameraTilt = HorseRidingShared.s_originalCameraTilt;
 			}
 			HorseRidingShared.s_tiltChanged = false;
 		}
-		HorseReinsLine component = ((Component)__instance).GetComponent<HorseReinsLine>();
-		if ((Object)(object)component != (Object)null)
+		HorseReinsLine reins = __instance.GetComponent<HorseReinsLine>();
+		if (reins != null)
 		{
-			Object.Destroy((Object)(object)component);
+			Object.Destroy(reins);
 		}
 	}
 }

@@ -2,7 +2,6 @@
  * Unhitches a horse's cart, but only on the peer that owns the cart's network object.
  */
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -10,10 +9,10 @@ internal static class HorseCartAnchors
 {
 	internal static void UnhitchIfOwner(Character horse)
 	{
-		Vagon val = HorseCart.CartOf(horse);
-		if ((Object)(object)val != (Object)null && val.m_nview.IsOwner())
+		Vagon cart = HorseCart.CartOf(horse);
+		if (cart != null && cart.m_nview.IsOwner())
 		{
-			HorseCart.Unhitch(val, null);
+			HorseCart.Unhitch(cart, null);
 		}
 	}
 }

@@ -2,7 +2,6 @@
  * For any character with a hitched cart, stops its AI movement instead of running idle wandering.
  * Other characters keep the original idle behavior.
  */
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -11,8 +10,7 @@ internal static class HorseCartIdlePatch
 {
 	private static bool Prefix(BaseAI __instance)
 	{
-		Character character = __instance.m_character;
-		if ((Object)(object)Cart.HorseCart.CartOf(character) == (Object)null)
+		if (Cart.HorseCart.CartOf(__instance.m_character) == null)
 		{
 			return true;
 		}

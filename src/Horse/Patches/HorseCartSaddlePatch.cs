@@ -3,7 +3,6 @@
  * owner's peer.
  */
 using HarmonyLib;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -14,7 +13,7 @@ internal static class HorseCartSaddlePatch
 	{
 		if (__result)
 		{
-			HorseCartAnchors.UnhitchIfOwner(((Component)__instance).GetComponent<Character>());
+			HorseCartAnchors.UnhitchIfOwner(__instance.GetComponent<Character>());
 		}
 	}
 }

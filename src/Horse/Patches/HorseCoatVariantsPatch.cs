@@ -4,7 +4,6 @@
  */
 using HarmonyLib;
 using PelleTo.Shared;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -19,7 +18,7 @@ internal static class HorseCoatVariantsPatch
 
 	private static void Postfix(Character __instance)
 	{
-		if (!(Utils.GetPrefabName(((Component)__instance).gameObject) != "PelleTo"))
+		if (Utils.GetPrefabName(__instance.gameObject) == PrefabName)
 		{
 			HorseCoatVariants.Apply(__instance);
 			RegisterSaddleVariantRpcs(__instance);
@@ -33,26 +32,26 @@ internal static class HorseCoatVariantsPatch
 	/// </summary>
 	private static void RegisterSaddleVariantRpcs(Character character)
 	{
-		ZNetView component = ((Component)character).GetComponent<ZNetView>();
+		ZNetView netView = character.GetComponent<ZNetView>();
 		// If the request handler's hash is already present on this view, registration is skipped,
 		// so neither handler is registered twice.
-		if (!((Object)(object)component == (Object)null) && component.IsValid() && !component.m_functions.ContainsKey("PelleTo_RequestCycleSaddleVariant".GetStableHashCode()))
+		if (netView != null && netView.IsValid() && !netView.m_functions.ContainsKey(RequestCycleSaddleVariantRpc.GetStableHashCode()))
 		{
-			component.Register("PelleTo_RequestCycleSaddleVariant", (System.Action<long>)delegate
+			netView.Register(RequestCycleSaddleVariantRpc, sender =>
 			{
-				if (component.IsOwner())
+				if (netView.IsOwner())
 				{
-					ZDO zDO = component.GetZDO();
-					int num = HorseSaddleVariant.NextVariant(zDO);
-					HorseSaddleVariant.SetVariant(zDO, num);
-					component.InvokeRPC(ZNetView.Everybody, "PelleTo_SetSaddleVariant", new object[1] { num });
+					ZDO zdo = netView.GetZDO();
+					int next = HorseSaddleVariant.NextVariant(zdo);
+					HorseSaddleVariant.SetVariant(zdo, next);
+					netView.InvokeRPC(ZNetView.Everybody, SetSaddleVariantRpc, next);
 				}
 			});
 			// This handler only changes the visuals. The persistent index is the one the owner
 			// wrote to the ZDO, which HorseSaddleVariant.Apply reads on later Awakes.
-			component.Register<int>("PelleTo_SetSaddleVariant", (System.Action<long, int>)delegate(long sender, int variant)
+			netView.Register<int>(SetSaddleVariantRpc, (sender, variant) =>
 			{
-				HorseSaddleVariant.ApplyVariant(((Component)character).transform, variant);
+				HorseSaddleVariant.ApplyVariant(character.transform, variant);
 			});
 		}
 	}

@@ -18,11 +18,11 @@ internal static class HorseOnSpotTurnPatch
 		{
 			return;
 		}
-		Sadle val = HorseLookup.SadleOf(__instance);
-		if ((!((Object)(object)val == (Object)null) && val.m_speed == Sadle.Speed.Turn) && val.HaveValidUser())
+		Sadle sadle = HorseLookup.SadleOf(__instance);
+		if (sadle != null && sadle.m_speed == Sadle.Speed.Turn && sadle.HaveValidUser())
 		{
-			Vector2 val2 = new Vector2(___m_currentVel.x, ___m_currentVel.z);
-			turnSpeed = TurnRules.GroundTurnSpeed(turnSpeed, val2.magnitude);
+			Vector2 horizontal = new Vector2(___m_currentVel.x, ___m_currentVel.z);
+			turnSpeed = TurnRules.GroundTurnSpeed(turnSpeed, horizontal.magnitude);
 		}
 	}
 }
