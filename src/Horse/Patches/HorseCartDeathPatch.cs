@@ -3,7 +3,6 @@
  */
 using HarmonyLib;
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 

@@ -29,7 +29,7 @@ internal static class HorseRagdollColorPatch
 			{
 				continue;
 			}
-			ZDO sourceZdo = ((Component)baseParent).GetComponent<ZNetView>()?.GetZDO();
+			ZDO sourceZdo = baseParent.GetComponent<ZNetView>()?.GetZDO();
 			// If the source horse has no stored coat index, the ragdoll is left with its default
 			// look.
 			int? index = HorseCoatVariants.GetIndex(sourceZdo);
@@ -37,7 +37,7 @@ internal static class HorseRagdollColorPatch
 			{
 				continue;
 			}
-			ZDO ragdollZdo = ((Component)ragdoll).GetComponent<ZNetView>()?.GetZDO();
+			ZDO ragdollZdo = ragdoll.GetComponent<ZNetView>()?.GetZDO();
 			HorseCoatVariants.SetIndex(ragdollZdo, index.Value);
 			HorseCoatVariants.ApplyToRagdoll(ragdoll, index.Value);
 		}
@@ -56,11 +56,11 @@ internal static class HorseRagdollColorAwakePatch
 	/// </summary>
 	private static void Postfix(Ragdoll __instance)
 	{
-		if (Utils.GetPrefabName(((Component)__instance).gameObject) != PrefabName)
+		if (Utils.GetPrefabName(__instance.gameObject) != PrefabName)
 		{
 			return;
 		}
-		ZDO zdo = ((Component)__instance).GetComponent<ZNetView>()?.GetZDO();
+		ZDO zdo = __instance.GetComponent<ZNetView>()?.GetZDO();
 		int? index = HorseCoatVariants.GetIndex(zdo);
 		if (index.HasValue)
 		{

@@ -4,7 +4,6 @@
  * again when the rider is gone. Any movement input runs the original riding update.
  */
 using HarmonyLib;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -15,13 +14,13 @@ internal static class HorseRiderControlPatch
 	{
 		MonsterAI monsterAI = __instance.m_monsterAI;
 		Character character = __instance.m_character;
-		if (!((Behaviour)__instance).isActiveAndEnabled || !__instance.HaveValidUser() || !character.IsTamed())
+		if (!__instance.isActiveAndEnabled || !__instance.HaveValidUser() || !character.IsTamed())
 		{
 			// Without a valid rider, alerting is switched back on for horses only. The original
 			// method then runs as usual.
-			if ((Object)(object)monsterAI != (Object)null && !((BaseAI)monsterAI).m_canBeAlerted && HorseLookup.IsHorse(character))
+			if (monsterAI != null && !monsterAI.m_canBeAlerted && HorseLookup.IsHorse(character))
 			{
-				((BaseAI)monsterAI).m_canBeAlerted = true;
+				monsterAI.m_canBeAlerted = true;
 			}
 			return true;
 		}
@@ -29,20 +28,20 @@ internal static class HorseRiderControlPatch
 		{
 			return true;
 		}
-		if (((BaseAI)monsterAI).m_canBeAlerted)
+		if (monsterAI.m_canBeAlerted)
 		{
-			((BaseAI)monsterAI).SetAlerted(false);
-			((BaseAI)monsterAI).m_canBeAlerted = false;
+			monsterAI.SetAlerted(false);
+			monsterAI.m_canBeAlerted = false;
 		}
 		// Only the Stop setting with zero control input is handled here. Any other speed or
 		// direction goes to the original update.
-		if (__instance.m_speed != Sadle.Speed.Stop || !(__instance.m_controlDir.magnitude == 0f))
+		if (__instance.m_speed != Sadle.Speed.Stop || __instance.m_controlDir.magnitude != 0f)
 		{
 			return true;
 		}
-		((BaseAI)monsterAI).StopMoving();
+		monsterAI.StopMoving();
 		character.SetRun(false);
-		((BaseAI)monsterAI).ResetRandomMovement();
+		monsterAI.ResetRandomMovement();
 		EatInReach(monsterAI, character, dt);
 		__result = true;
 		return false;
@@ -56,13 +55,13 @@ internal static class HorseRiderControlPatch
 	private static void EatInReach(MonsterAI ai, Character horse, float dt)
 	{
 		ItemDrop consumeTarget = ai.m_consumeTarget;
-		if ((Object)(object)consumeTarget != (Object)null && Utils.DistanceXZ(((Component)consumeTarget).transform.position, ((Component)horse).transform.position) >= ai.m_consumeRange)
+		if (consumeTarget != null && Utils.DistanceXZ(consumeTarget.transform.position, horse.transform.position) >= ai.m_consumeRange)
 		{
 			ai.m_consumeTarget = null;
 		}
 		float consumeSearchRange = ai.m_consumeSearchRange;
 		ai.m_consumeSearchRange = ai.m_consumeRange;
-		ai.UpdateConsumeItem((Humanoid)(object)((horse is Humanoid) ? horse : null), dt);
+		ai.UpdateConsumeItem(horse as Humanoid, dt);
 		ai.m_consumeSearchRange = consumeSearchRange;
 	}
 }

@@ -3,7 +3,6 @@
  * lists, whose prefab is the horse. Nothing changes while the horse prefab is unset.
  */
 using System.Linq;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -17,14 +16,14 @@ internal static class HorseSpawnDistancePatch
 	[HarmonyLib.HarmonyPriority(200)]
 	private static void Postfix(SpawnSystem __instance)
 	{
-		if (!((Object)(object)HorseCreature.Prefab == (Object)null))
+		if (HorseCreature.Prefab != null)
 		{
 			foreach (SpawnSystem.SpawnData item in from l in __instance.m_spawnLists
 				from d in l.m_spawners
-				where (Object)(object)d.m_prefab == (Object)(object)HorseCreature.Prefab
+				where d.m_prefab == HorseCreature.Prefab
 				select d)
 			{
-				item.m_spawnDistance = 30f;
+				item.m_spawnDistance = HorseCreature.SpawnDistance;
 			}
 		}
 	}

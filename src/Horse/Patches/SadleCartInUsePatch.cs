@@ -2,7 +2,6 @@
  * On the saddle owner's peer, a control request is denied while the horse's hitched cart has its
  * container open: a false response goes to the sender and the original is skipped.
  */
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -15,8 +14,8 @@ internal static class SadleCartInUsePatch
 		{
 			return true;
 		}
-		Vagon val = Cart.HorseCart.CartOf(__instance.GetCharacter());
-		if ((Object)(object)val == (Object)null || !Cart.HorseCart.ContainerOpen(val))
+		Vagon cart = Cart.HorseCart.CartOf(__instance.GetCharacter());
+		if (cart == null || !Cart.HorseCart.ContainerOpen(cart))
 		{
 			return true;
 		}

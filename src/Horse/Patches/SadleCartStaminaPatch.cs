@@ -3,8 +3,8 @@
  * becomes 3.
  */
 using HarmonyLib;
+using PelleTo.Core;
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -13,9 +13,9 @@ internal static class SadleCartStaminaPatch
 {
 	private static void Prefix(Sadle __instance, ref float v)
 	{
-		if (__instance.m_speed == Sadle.Speed.Run && (Object)(object)HorseCart.CartOf(__instance.GetCharacter()) != (Object)null)
+		if (__instance.m_speed == Sadle.Speed.Run && HorseCart.CartOf(__instance.GetCharacter()) != null)
 		{
-			v *= 1.5f;
+			v *= CartRules.HitchedGallopStaminaFactor;
 		}
 	}
 }

@@ -16,10 +16,10 @@ internal static class SadleSaddlePartsHintPatch
 
 	private static void Postfix(Sadle __instance, ref string __result)
 	{
-		if (!(Utils.GetPrefabName(((Component)((Component)__instance).transform.root).gameObject) != "PelleTo") && !((Object)(object)Player.m_localPlayer == (Object)null) && !(Vector3.Distance(((Component)__instance).transform.position, ((Component)Player.m_localPlayer).transform.position) > __instance.m_maxUseRange))
+		if (Utils.GetPrefabName(__instance.transform.root.gameObject) == PrefabName && Player.m_localPlayer != null && Vector3.Distance(__instance.transform.position, Player.m_localPlayer.transform.position) <= __instance.m_maxUseRange)
 		{
-			string text = Plugin.FormatCycleSaddlePartsKey();
-			__result += Localization.instance.Localize("\n[<color=yellow><b>" + text + "</b></color>] $pelleto_cyclesaddleparts");
+			string key = Plugin.FormatCycleSaddlePartsKey();
+			__result += Localization.instance.Localize("\n[<color=yellow><b>" + key + "</b></color>] $pelleto_cyclesaddleparts");
 		}
 	}
 }
