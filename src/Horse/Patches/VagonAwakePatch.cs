@@ -6,7 +6,6 @@ using HarmonyLib;
 using PelleTo.Core;
 using PelleTo.Horse;
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -15,9 +14,9 @@ internal static class VagonAwakePatch
 {
 	private static void Postfix(Vagon __instance)
 	{
-		if ((Object)(object)__instance.m_nview != (Object)null && __instance.m_nview.GetZDO() != null)
+		if (__instance.m_nview != null && __instance.m_nview.GetZDO() != null)
 		{
-			((Component)__instance).gameObject.AddComponent<HorseCartLink>();
+			__instance.gameObject.AddComponent<HorseCartLink>();
 		}
 	}
 }

@@ -6,7 +6,6 @@
 using HarmonyLib;
 using PelleTo.Core;
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -16,13 +15,13 @@ internal static class VagonHoverTextPatch
 	private static void Postfix(Vagon __instance, ref string __result)
 	{
 		HorseCartLink link = HorseCartLink.Of(__instance);
-		if ((Object)(object)link == (Object)null || HorseCart.IsSiegeMachine(__instance))
+		if (link == null || HorseCart.IsSiegeMachine(__instance))
 		{
 			return;
 		}
 		bool onHorse = HorseCart.IsOnHorse(__instance);
 		bool ridden = onHorse && HorseCart.IsRidden(link.Horse);
-		bool canHitch = !onHorse && (Object)(object)HorseCart.FindHitchableHorse(__instance, out CartRules.HitchBlock _) != (Object)null;
+		bool canHitch = !onHorse && HorseCart.FindHitchableHorse(__instance, out CartRules.HitchBlock _) != null;
 		// Hitch appends a line, Unhitch replaces the whole text with the name plus that line, and
 		// any other hitched case shows only the name.
 		switch (CartRules.ChooseHover(false, onHorse, ridden, canHitch))

@@ -4,7 +4,6 @@
  */
 using PelleTo.Core;
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -18,7 +17,7 @@ internal static class VagonInUsePatch
 			return true;
 		}
 		HorseCartLink horseCartLink = HorseCartLink.Of(__instance);
-		__result = CartRules.InUse(onHorse: true, HorseCart.ContainerOpen(__instance), HorseCart.IsRidden(((Object)(object)horseCartLink != (Object)null) ? horseCartLink.Horse : null), false);
+		__result = CartRules.InUse(onHorse: true, HorseCart.ContainerOpen(__instance), HorseCart.IsRidden(horseCartLink != null ? horseCartLink.Horse : null), false);
 		return false;
 	}
 }

@@ -5,7 +5,6 @@
 using HarmonyLib;
 using PelleTo.Core;
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -19,7 +18,7 @@ internal static class VagonInteractPatch
 			return true;
 		}
 		HorseCartLink horseCartLink = HorseCartLink.Of(__instance);
-		if ((Object)(object)horseCartLink == (Object)null)
+		if (horseCartLink == null)
 		{
 			return true;
 		}
@@ -27,10 +26,10 @@ internal static class VagonInteractPatch
 		{
 			return true;
 		}
-		bool flag = HorseCart.IsOnHorse(__instance);
+		bool onHorse = HorseCart.IsOnHorse(__instance);
 		// Alt only starts a request when the cart is already hitched or a hitchable horse is
 		// found. Otherwise it falls through to the original interaction.
-		if (alt && (flag || (Object)(object)HorseCart.FindHitchableHorse(__instance, out CartRules.HitchBlock _) != (Object)null))
+		if (alt && (onHorse || HorseCart.FindHitchableHorse(__instance, out CartRules.HitchBlock _) != null))
 		{
 			// The denied-request patch reads this requester, tells them the cart is busy and
 			// clears the field. Ownership is requested only when this peer doesn't already hold
@@ -38,12 +37,12 @@ internal static class VagonInteractPatch
 			horseCartLink.PendingAltRequester = character;
 			if (!__instance.m_nview.IsOwner())
 			{
-				__instance.m_nview.InvokeRPC("RPC_RequestOwn", new object[0]);
+				__instance.m_nview.InvokeRPC("RPC_RequestOwn");
 			}
 			__result = false;
 			return false;
 		}
-		if (flag)
+		if (onHorse)
 		{
 			__result = false;
 			return false;

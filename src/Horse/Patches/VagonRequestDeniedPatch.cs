@@ -4,7 +4,6 @@
  */
 using HarmonyLib;
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -14,9 +13,9 @@ internal static class VagonRequestDeniedPatch
 	private static void Postfix(Vagon __instance)
 	{
 		HorseCartLink horseCartLink = HorseCartLink.Of(__instance);
-		if (!((Object)(object)horseCartLink == (Object)null) && !((Object)(object)horseCartLink.PendingAltRequester == (Object)null))
+		if (horseCartLink != null && horseCartLink.PendingAltRequester != null)
 		{
-			((Character)horseCartLink.PendingAltRequester).Message(MessageHud.MessageType.Center, __instance.m_name + " is in use by someone else", 0, null, false);
+			horseCartLink.PendingAltRequester.Message(MessageHud.MessageType.Center, __instance.m_name + " is in use by someone else", 0, null, false);
 			horseCartLink.PendingAltRequester = null;
 		}
 	}

@@ -4,7 +4,6 @@
  */
 using HarmonyLib;
 using PelleTo.Horse.Cart;
-using UnityEngine;
 
 namespace PelleTo.Horse.Patches;
 
@@ -14,7 +13,7 @@ internal static class VagonRopePatch
 	private static void Postfix(Vagon __instance)
 	{
 		HorseCartLink link = HorseCartLink.Of(__instance);
-		if ((Object)(object)link == (Object)null || (Object)(object)link.Horse == (Object)null || (Object)(object)__instance.m_lineRenderer == (Object)null)
+		if (link == null || link.Horse == null || __instance.m_lineRenderer == null)
 		{
 			return;
 		}

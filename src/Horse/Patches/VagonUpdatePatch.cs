@@ -18,7 +18,7 @@ internal static class VagonUpdatePatch
 			return true;
 		}
 		HorseCartLink horseCartLink = HorseCartLink.Of(__instance);
-		if ((Object)(object)horseCartLink == (Object)null || !horseCartLink.Tick(Time.deltaTime))
+		if (horseCartLink == null || !horseCartLink.Tick(Time.deltaTime))
 		{
 			return true;
 		}
