@@ -94,11 +94,11 @@ namespace PelleTo
                     return glyphs;
             }
 
-            string base1 = FormatKeyName(CycleSaddlePartsKey.Value);
+            string keyName = FormatKeyName(CycleSaddlePartsKey.Value);
             // Example: LeftShift with Q gives "Shift + Q"; a modifier of None gives just "Q".
             return CycleSaddlePartsModifier.Value == KeyCode.None
-                ? base1
-                : FormatKeyName(CycleSaddlePartsModifier.Value) + " + " + base1;
+                ? keyName
+                : FormatKeyName(CycleSaddlePartsModifier.Value) + " + " + keyName;
         }
 
         private static string FormatKeyName(KeyCode key)

@@ -111,7 +111,7 @@ namespace PelleTo.Horse.Cart
             Character horse = NearestHorse(cart, out float distance);
             // Only a tamed, saddled horse whose rear lies within 2 units of the shafts and that
             // pulls no other cart qualifies.
-            if (horse == null || distance > 2f || !horse.IsTamed() || !HasSaddle(horse)) return null;
+            if (horse == null || distance > CartRules.MaxHitchDistance || !horse.IsTamed() || !HasSaddle(horse)) return null;
             Vagon other = CartOf(horse);
             return other == null || other == cart ? horse : null;
         }
